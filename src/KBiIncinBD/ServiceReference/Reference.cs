@@ -16,6 +16,7 @@ namespace KBiIncinBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKBiIncinWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKBiIncinWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKBiIncinWCF/AS_GetParams", ReplyAction="http://kactus/IKBiIncinWCF/AS_GetParamsResponse")]
