@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using Midas;
 using Xunit;
@@ -43,10 +41,7 @@ namespace KBiIncinBD.Tests
             Assert.Equal(1, incin.ProgramLogin(new object[] { "ana", "" }, out datos, out error));
             Assert.Equal("Falta la clave", error);
 
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            string puerto = ((IPEndPoint)libre.LocalEndpoint).Port.ToString();
-            libre.Stop();
+            string puerto = Servidor.PuertoLibre();
             incin.Set_Appserver("127.0.0.1", puerto);
             incin.ProgramLogin(new object[] { "ana", "secreto" }, out datos, out error);
             Assert.Contains(puerto, error);

@@ -14,11 +14,17 @@ namespace KBiIncinBD.Tests
 
         public Servidor()
         {
+            Puerto = PuertoLibre();
+            Iniciar();
+        }
+
+        public static string PuertoLibre()
+        {
             TcpListener escucha = new TcpListener(IPAddress.Loopback, 0);
             escucha.Start();
-            Puerto = ((IPEndPoint)escucha.LocalEndpoint).Port.ToString();
+            string puerto = ((IPEndPoint)escucha.LocalEndpoint).Port.ToString();
             escucha.Stop();
-            Iniciar();
+            return puerto;
         }
 
         void Iniciar()
