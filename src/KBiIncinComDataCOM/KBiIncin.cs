@@ -47,9 +47,7 @@ namespace KBiIncinBD
             }
             catch (TimeoutException ex)
             {
-                this.InicializaServer();
-                data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (data != null ? data : DBNull.Value);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -487,14 +485,7 @@ namespace KBiIncinBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                object[] data_in = (object[])pDataIN;
-                object[] r_data_out;
-
-                int status = this.com.EjecutarSQL(data_in, out r_data_out, out pStError);
-                pDataOUT = r_data_out;
-                return status;
-
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex)
             {

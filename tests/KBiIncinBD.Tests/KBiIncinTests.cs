@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Midas;
 using Xunit;
 
@@ -31,6 +33,19 @@ namespace KBiIncinBD.Tests
             return (object[])datos;
         }
 
+        // The client gives up on a call whose insert keeps the server busy for seconds: the caller hears of the timeout, and the insert runs once.
+        void UnaVez(KBiIncin incin, Action llamada)
+        {
+            KBiIncin otro = Conectar();
+            Sql(incin, "CREATE TABLE LENTA (A); CREATE VIEW CUENTA AS WITH RECURSIVE C(X) AS (SELECT 1 UNION ALL SELECT X + 1 FROM C WHERE X < 5000000) SELECT count(*) FROM C; "
+                + "CREATE TRIGGER ESPERA AFTER INSERT ON LENTA BEGIN SELECT * FROM CUENTA; END");
+            ((IContextChannel)typeof(KBiIncin).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(incin)).OperationTimeout = TimeSpan.FromSeconds(0.5);
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(llamada).Message);
+            Assert.Equal(new object[] { new object[] { 1L } }, Sql(otro, "SELECT count(*) FROM LENTA"));
+            // Mono's listener loses each new connection while the dropped call's channel is still open; a new server takes them at once.
+            servidor.Reiniciar();
+        }
+
         [Fact]
         public void ProgramLogin_entra_o_devuelve_el_error()
         {
@@ -50,11 +65,13 @@ namespace KBiIncinBD.Tests
         [Fact]
         public void EjecutarSQL_crea_inserta_y_lee_o_devuelve_el_error()
         {
-            IKBiIncin incin = Conectar();
+            KBiIncin incin = Conectar();
             Sql(incin, "CREATE TABLE SQL1 (A, B); INSERT INTO SQL1 VALUES (1, 'uno'), (2, NULL)");
             Assert.Equal(new object[] { new object[] { 1L, "uno" }, new object[] { 2L, null } }, Sql(incin, "SELECT * FROM SQL1"));
             Assert.Equal(1, incin.EjecutarSQL(new object[] { "SELEC 1" }, out datos, out error));
             Assert.Contains("syntax error", error);
+
+            UnaVez(incin, () => incin.EjecutarSQL(new object[] { "INSERT INTO LENTA VALUES (1)" }, out datos, out error));
         }
 
         [Fact]
@@ -95,6 +112,8 @@ namespace KBiIncinBD.Tests
             filas = new object[] { new object[] { 2, "otro" }, new object[] { 3, "tres" } };
             Assert.Equal(new object[] { new object[] { 2, "otro" } }, incin.AS_ApplyUpdates("APLICAR", filas, -1, out errores, ref ownerData));
             Assert.Equal(1, errores);
+
+            UnaVez(incin, () => incin.AS_ApplyUpdates("LENTA", new object[] { new object[] { 1 } }, -1, out errores, ref ownerData));
         }
 
         [Fact]
