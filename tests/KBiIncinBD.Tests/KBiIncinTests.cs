@@ -58,7 +58,7 @@ namespace KBiIncinBD.Tests
 
             string puerto = Servidor.PuertoLibre();
             incin.Set_Appserver("127.0.0.1", puerto);
-            incin.ProgramLogin(new object[] { "ana", "secreto" }, out datos, out error);
+            Assert.Equal(1, incin.ProgramLogin(new object[] { "ana", "secreto" }, out datos, out error));
             Assert.Contains(puerto, error);
         }
 
