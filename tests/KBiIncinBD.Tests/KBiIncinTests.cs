@@ -39,7 +39,7 @@ namespace KBiIncinBD.Tests
             KBiIncin otro = Conectar();
             Sql(incin, "CREATE TABLE LENTA (A); CREATE VIEW CUENTA AS WITH RECURSIVE C(X) AS (SELECT 1 UNION ALL SELECT X + 1 FROM C WHERE X < 5000000) SELECT count(*) FROM C; "
                 + "CREATE TRIGGER ESPERA AFTER INSERT ON LENTA BEGIN SELECT * FROM CUENTA; END");
-            ((IContextChannel)typeof(KBiIncin).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(incin)).OperationTimeout = TimeSpan.FromSeconds(0.5);
+            ((IContextChannel)typeof(KBiIncin).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(incin)).OperationTimeout = TimeSpan.FromSeconds(0.25);
             Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(llamada).Message);
             Assert.Equal(new object[] { new object[] { 1L } }, Sql(otro, "SELECT count(*) FROM LENTA"));
             // Mono's listener loses each new connection while the dropped call's channel is still open; a new server takes them at once.
