@@ -9,7 +9,7 @@ namespace KBiIncinBD
 
     public interface IKBiIncin
     {
-        void Set_Appserver(string valueA, String valueB);
+        void Set_Appserver(string servidor, String puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
         int Generic(object pDataIN, out object pDataOUT);

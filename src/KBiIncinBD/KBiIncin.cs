@@ -21,8 +21,8 @@ namespace KBiIncinBD
         object g_data_out;
         string g_Txterror;
 
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -238,18 +238,18 @@ namespace KBiIncinBD
 
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_servidor, g_puerto);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, String valueB)
+        public void Set_Appserver(string servidor, String puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            this.com = new ServiceWrapper<IKBiIncinWCF>(valueA, valueB).Channel;
+            g_servidor = servidor;
+            g_puerto = puerto;
+            this.com = new ServiceWrapper<IKBiIncinWCF>(servidor, puerto).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
