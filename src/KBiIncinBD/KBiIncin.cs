@@ -3,7 +3,6 @@ using KactusDiscovery;
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using KBiIncinBD;
 using KBiIncinBD.ServiceReference;
 
 namespace KBiIncinBD
@@ -410,8 +409,7 @@ namespace KBiIncinBD
             {
                 Object[] data_in = (object[])pDataIN;
 
-                int status = this.com.GenerarRMT(data_in);
-                return status;
+                return this.com.GenerarRMT(data_in);
             }
             catch (FaultException ex)
             {
